@@ -268,6 +268,11 @@ namespace zipVerifier
             IMessageFilter oldFilter;
             CoRegisterMessageFilter(this, out oldFilter);
 
+            MyGlobals.filesInZIP = new List<string>();
+            MyGlobals.colZipInfo = new List<zipfileinfo>();
+            MyGlobals.filesinIndex = new List<string>();
+            MyGlobals.missingFiles = new List<string>();
+
             if (selectedpath.Contains("pw:"))
             {
                 if (MyGlobals.gotPWSession)
@@ -311,10 +316,6 @@ namespace zipVerifier
 
 
 
-            MyGlobals.filesInZIP = new List<string>();
-            MyGlobals.colZipInfo = new List<zipfileinfo>();
-            MyGlobals.filesinIndex = new List<string>();
-            MyGlobals.missingFiles = new List<string>();
             bool isDGN = false, isDWG = false;
 
             if (MyGlobals.localPath == null)
