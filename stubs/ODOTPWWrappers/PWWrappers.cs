@@ -44,6 +44,15 @@ namespace ODOTPWWrappers
             return files;
         }
 
+        // The file of a document, or null for an unknown id.
+        internal static string getDocument(int projectId, int documentId)
+        {
+            string[] files = getDocuments();
+            if (files == null || projectId != 1 || documentId < 1 || documentId > files.Length)
+                return null;
+            return files[documentId - 1];
+        }
+
         public static bool aaApi_Initialize(int flags)
         {
             return true;
@@ -69,8 +78,9 @@ namespace ODOTPWWrappers
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
             dialog.Title = title.ToString();
             dialog.InitialDirectory = Path.GetFullPath(Environment.GetEnvironmentVariable("PW_DATASOURCE"));
-            if (projectId == 1 && documentId > 0 && documentId <= files.Length)
-                dialog.FileName = Path.GetFileName(files[documentId - 1]);
+            string earlier = getDocument(projectId, documentId);
+            if (earlier != null)
+                dialog.FileName = Path.GetFileName(earlier);
             if (dialog.ShowDialog() != true)
                 return (int)IDCANCEL;
             int index = Array.FindIndex(files, f => string.Equals(f, dialog.FileName, StringComparison.OrdinalIgnoreCase));
@@ -107,16 +117,16 @@ namespace ODOTPWWrappers
         // and leaves the copy's full path there.
         public static int aaApi_CopyOutDocuments(int flags, int count, IntPtr documents, StringBuilder outputPath, StringBuilder destDir, int length)
         {
-            string[] files = getDocuments();
             string workingDirectory = destDir.ToString();
             int copied = 0;
             for (int i = 0; i < count; i++)
             {
                 AADOC_ITEM item = (AADOC_ITEM)Marshal.PtrToStructure(documents + i * Marshal.SizeOf(typeof(AADOC_ITEM)), typeof(AADOC_ITEM));
-                if (files == null || item.lProjectId != 1 || item.lDocumentId < 1 || item.lDocumentId > files.Length)
+                string file = getDocument(item.lProjectId, item.lDocumentId);
+                if (file == null)
                     continue;
-                string copy = Path.Combine(workingDirectory, Path.GetFileName(files[item.lDocumentId - 1]));
-                File.Copy(files[item.lDocumentId - 1], copy, true);
+                string copy = Path.Combine(workingDirectory, Path.GetFileName(file));
+                File.Copy(file, copy, true);
                 destDir.Clear().Append(copy);
                 copied++;
             }
@@ -128,10 +138,8 @@ namespace ODOTPWWrappers
     {
         public static string getPWDocAddress(int projectId, int documentId)
         {
-            string[] files = PWWrappers.getDocuments();
-            if (files == null || projectId != 1 || documentId < 1 || documentId > files.Length)
-                return null;
-            return "pw:" + files[documentId - 1];
+            string file = PWWrappers.getDocument(projectId, documentId);
+            return file == null ? null : "pw:" + file;
         }
     }
 }
