@@ -173,7 +173,7 @@ namespace zipVerifier
                             if (selectedpath == null)
                             {
                                 txtZIP.Text = "pw:" + MyGlobals.selectedFileProjID.ToString() + "_" + MyGlobals.selectedFileDocID.ToString();
-                                dialogResult = true; isFilePW = false;
+                                dialogResult = true; isFilePW = true;
                                 break;
                             }
                             else if (selectedpath.ToUpper().Contains(".ZIP"))
@@ -258,7 +258,26 @@ namespace zipVerifier
 
 
             //Start task for verify.
-            Thread thread = new Thread(() => workerthread(dialogValues));
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    workerthread(dialogValues);
+                }
+                catch (Exception ex)
+                {
+                    MyGlobals.missingFiles.Add("Unable to verify " + dialogValues + ":" + Environment.NewLine + ex.Message);
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        Mouse.OverrideCursor = null;
+                        btnSearch.IsEnabled = true;
+                        btnVerify.IsEnabled = true;
+                        Results rs = new Results();
+                        rs.ShowDialog();
+                    }
+                    ));
+                }
+            });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
         }
@@ -299,7 +318,7 @@ namespace zipVerifier
                     int pwRes = PWWrappers.aaApi_CopyOutDocuments(0, 1, pIn, opDocPath, destDir, 1024);
                     Marshal.FreeHGlobal(pIn);
                     pIn = IntPtr.Zero;
-                    MyGlobals.localPath = destDir.ToString();
+                    MyGlobals.localPath = pwRes != 0 ? destDir.ToString() : null;
 
                 }
                 else
