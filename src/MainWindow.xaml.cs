@@ -432,7 +432,7 @@ namespace zipVerifier
                     UnsetUpAutoCad();
                 }
 
-                bool isindex7 = false, isindex8 = false, isindex9 = false, isindex10 = false, isindex11 = false, isindex12 = false, isindex13 = false;
+                bool hasBasemaps = false, hasSheets = false, hasAlignments = false, hasSurfaces = false, hasInfoFiles = false, hasSurveyFiles = false, has3DModels = false;
                 if (indexFile != null)
                 {
                     using (var stream = File.Open(indexFile, FileMode.Open, FileAccess.Read))
@@ -458,7 +458,7 @@ namespace zipVerifier
                             DataTable ddt = result.Tables[i];
                             if (ddt.TableName == "CADD Basemaps")
                             {
-                                isindex7 = true;
+                                hasBasemaps = true;
                                 for (var j = 1; j < ddt.Rows.Count; j++)
                                 {
                                     if (ddt.Rows[j][0].ToString().Contains("\\"))
@@ -467,7 +467,7 @@ namespace zipVerifier
                             }
                             else if (ddt.TableName == "CADD Sheets")
                             {
-                                isindex8 = true;
+                                hasSheets = true;
                                 for (var j = 1; j < ddt.Rows.Count; j++)
                                 {
                                     if (ddt.Rows[j][1].ToString().Contains("\\"))
@@ -476,7 +476,7 @@ namespace zipVerifier
                             }
                             else if (ddt.TableName == "Alignments")
                             {
-                                isindex9 = true;
+                                hasAlignments = true;
                                 for (var j = 1; j < ddt.Rows.Count; j++)
                                 {
                                     if (ddt.Rows[j][0].ToString().Contains("\\"))
@@ -485,7 +485,7 @@ namespace zipVerifier
                             }
                             else if (ddt.TableName == "Surfaces")
                             {
-                                isindex10 = true;
+                                hasSurfaces = true;
                                 for (var j = 1; j < ddt.Rows.Count; j++)
                                 {
                                     if (ddt.Rows[j][0].ToString().Contains("\\"))
@@ -494,7 +494,7 @@ namespace zipVerifier
                             }
                             else if (ddt.TableName == "Info Files")
                             {
-                                isindex11 = true;
+                                hasInfoFiles = true;
                                 for (var j = 1; j < ddt.Rows.Count; j++)
                                 {
                                     if (ddt.Rows[j][0].ToString().Contains("\\"))
@@ -503,7 +503,7 @@ namespace zipVerifier
                             }
                             else if (ddt.TableName == "Survey Files")
                             {
-                                isindex12 = true;
+                                hasSurveyFiles = true;
                                 for (var j = 1; j < ddt.Rows.Count; j++)
                                 {
                                     if (ddt.Rows[j][0].ToString().Contains("\\"))
@@ -512,7 +512,7 @@ namespace zipVerifier
                             }
                             else if (ddt.TableName == "3D Models")
                             {
-                                isindex13 = true;
+                                has3DModels = true;
                                 for (var j = 1; j < ddt.Rows.Count; j++)
                                 {
                                     if (ddt.Rows[j][0].ToString().Contains("\\"))
@@ -521,7 +521,7 @@ namespace zipVerifier
                             }
                         }
                     }
-                    if (!(isindex7 && isindex8 && isindex9 && isindex10 && isindex11 && isindex12 && isindex13))
+                    if (!(hasBasemaps && hasSheets && hasAlignments && hasSurfaces && hasInfoFiles && hasSurveyFiles && has3DModels))
                     {
                         MyGlobals.missingFiles.Add("Invalid ProjectIndex file, cannot verify ZIP!!" + Environment.NewLine + "Make sure index file was created from the ProjectIndexer.exe application!");
                     }
