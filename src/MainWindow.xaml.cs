@@ -157,10 +157,10 @@ namespace zipVerifier
                                 docGetID = MyGlobals.selectedFileDocID;
 
                         }
-                        StringBuilder clmReturnExistingFolderDescription = new StringBuilder(1024);
-                        clmReturnExistingFolderDescription.Append("Select Project ZIP File");
+                        StringBuilder dialogTitle = new StringBuilder(1024);
+                        dialogTitle.Append("Select Project ZIP File");
                         /* The first parameter is the parent window IDOK ("Open") or IDCANCEL ("Cancel") (main window of your program) eg: IntPtr hProjectWise;*/
-                            int lres = PWWrappers.aaApi_SelectDocumentDlg(hwnd,clmReturnExistingFolderDescription,zipappNumber,ref projGetID,ref docGetID);
+                            int lres = PWWrappers.aaApi_SelectDocumentDlg(hwnd,dialogTitle,zipappNumber,ref projGetID,ref docGetID);
 
 
 
@@ -372,38 +372,38 @@ namespace zipVerifier
                             {
                                 setUpAutoCad();
                             }
-                            string TempFileDir;
+                            string tempFilePath;
                             if (file.FullName.ToUpper().Contains(".DGN"))
                             {
                                 isDGN = true;
                                 file.ExtractToFile(baseZipName + "tempdeletefindrefs.dgn", true);
-                                TempFileDir = baseZipName + "tempdeletefindrefs.dgn";
+                                tempFilePath = baseZipName + "tempdeletefindrefs.dgn";
                             }
                             else
                             {
                                 isDWG = true;
                                 file.ExtractToFile(baseZipName + "tempdeletefindrefs.dwg", true);
-                                TempFileDir = baseZipName + "tempdeletefindrefs.dwg";
+                                tempFilePath = baseZipName + "tempdeletefindrefs.dwg";
                             }
 
                             string[] fileRefs;
                             if (MyGlobals.initialMSSetup && MyGlobals.IsMSInstalled)
                             {
-                                fileRefs = getFileRefs(TempFileDir);
+                                fileRefs = getFileRefs(tempFilePath);
                                 if (fileRefs != null)
                                 {
                                     MyGlobals.colZipInfo.Add(new zipfileinfo() { FileFullPath = file.FullName, refNames = fileRefs });
                                 }
                             }
-                            else if (MyGlobals.initialACSetup && MyGlobals.IsACInstalled && TempFileDir.ToUpper().Contains(".DWG"))
+                            else if (MyGlobals.initialACSetup && MyGlobals.IsACInstalled && tempFilePath.ToUpper().Contains(".DWG"))
                             {
-                                fileRefs = getACFileRefs(TempFileDir);
+                                fileRefs = getACFileRefs(tempFilePath);
                                 if (fileRefs != null)
                                 {
                                     MyGlobals.colZipInfo.Add(new zipfileinfo() { FileFullPath = file.FullName, refNames = fileRefs });
                                 }
                             }
-                            File.Delete(TempFileDir);
+                            File.Delete(tempFilePath);
                         }
 
                         if (file.Name.ToUpper().Contains("PROJECTINDEX.XLSX"))
@@ -542,12 +542,12 @@ namespace zipVerifier
                             }
                         }
 
-                        foreach (var rdi in MyGlobals.colZipInfo)
+                        foreach (var zipInfo in MyGlobals.colZipInfo)
                         {
-                            foreach (var rdinames in rdi.refNames)
+                            foreach (var refName in zipInfo.refNames)
                             {
                                 string relName;
-                                string[] refFileNameType = rdinames.Split('~');
+                                string[] refFileNameType = refName.Split('~');
                                 int c = refFileNameType[1].Count(x => x == '\\');
                                 if (c == 0)
                                 {
@@ -555,8 +555,8 @@ namespace zipVerifier
                                 }
                                 else
                                 {
-                                    string[] indrfile = refFileNameType[1].Split('\\');
-                                    relName = indrfile[indrfile.Count() - 1].ToUpper();
+                                    string[] refPathParts = refFileNameType[1].Split('\\');
+                                    relName = refPathParts[refPathParts.Count() - 1].ToUpper();
                                 }
                                 if (MyGlobals.filesInZIP.Any(p => p.ToUpper().Contains(relName)))
                                 {
@@ -565,7 +565,7 @@ namespace zipVerifier
                                 }
                                 else
                                 {
-                                    MyGlobals.missingFiles.Add("Reference " + relName + " not found in file .." + rdi.FileFullPath);
+                                    MyGlobals.missingFiles.Add("Reference " + relName + " not found in file .." + zipInfo.FileFullPath);
                                 }
                             }
                         }
@@ -720,19 +720,19 @@ namespace zipVerifier
             MyGlobals.IsACInstalled = false;
         }
 
-        private string[] getACFileRefs(string fileDir)
+        private string[] getACFileRefs(string fileFullPath)
         {
             List<string> returnValues = new List<string>();
-            dynamic acRefColl = MyGlobals.objAC.Documents.Open(fileDir, true);
-            for (int i = 0; i < acRefColl.Blocks.Count; i++)
+            dynamic acDocument = MyGlobals.objAC.Documents.Open(fileFullPath, true);
+            for (int i = 0; i < acDocument.Blocks.Count; i++)
             {
 
-                if (acRefColl.Blocks.Item(i).IsXRef == true)
+                if (acDocument.Blocks.Item(i).IsXRef == true)
                 {
-                    returnValues.Add("~" + acRefColl.Blocks.Item(i).Name);
+                    returnValues.Add("~" + acDocument.Blocks.Item(i).Name);
                 }
             }
-            acRefColl.Close();
+            acDocument.Close();
             if (returnValues.Count() > 0)
             {
                 return returnValues.ToArray();
