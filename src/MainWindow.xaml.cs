@@ -97,8 +97,7 @@ namespace zipVerifier
             MyGlobals.AppVersion = MyGlobals.AppName + "." + ai.AssemblyVersion;
 
             // now send both open and update
-            bool analyticsOK = GA.GAMethods.sendAnalyticsCheck();
-            if (analyticsOK)
+            if (GA.GAMethods.sendAnalyticsCheck())
             {
                 HttpContent content = GA.GAMethods.getHTTPvalue(MyGlobals.googleVersion, MyGlobals.googleTrackingID, MyGlobals.googleT, MyGlobals.googleAppStandard, MyGlobals.AppName, MyGlobals.AppVersion, "Open");
                 MyGlobals.client.PostAsync("https://www.google-analytics.com/collect", content).ConfigureAwait(false);
@@ -209,7 +208,7 @@ namespace zipVerifier
                 if (result == true)
                 {
                     selectedpath = openFileDialog.FileName;
-                    txtZIP.Text = selectedpath; ;
+                    txtZIP.Text = selectedpath;
                     dialogResult = true; isFilePW = true;
                     MyGlobals.selectedFileProjID = -1;
                     MyGlobals.selectedFileDocID = -1;
@@ -296,21 +295,20 @@ namespace zipVerifier
             {
                 if (MyGlobals.gotPWSession)
                 {
-                    bool res = PWWrappers.aaApi_SetCurrentSession(System.Convert.ToUInt32(MyGlobals.PWHandle));
+                    PWWrappers.aaApi_SetCurrentSession(System.Convert.ToUInt32(MyGlobals.PWHandle));
                 }
                 StringBuilder pwWorkPath = new StringBuilder(1024);
                 bool wdRes = PWWrappers.aaApi_GetUserStringSetting(171, pwWorkPath, 1024);
                 string pwWorkDir = pwWorkPath.ToString();
                 if (wdRes)
                 {
-                    PWWrappers.AADOC_ITEM[] d_item = new PWWrappers.AADOC_ITEM[1];
-                    d_item[0] = new PWWrappers.AADOC_ITEM();
-                    d_item[0].lProjectId = MyGlobals.selectedFileProjID;
-                    d_item[0].lDocumentId = MyGlobals.selectedFileDocID;
+                    PWWrappers.AADOC_ITEM docItem = new PWWrappers.AADOC_ITEM();
+                    docItem.lProjectId = MyGlobals.selectedFileProjID;
+                    docItem.lDocumentId = MyGlobals.selectedFileDocID;
 
                     int iSize = Marshal.SizeOf(typeof(PWWrappers.AADOCSELECT_ITEM));
                     IntPtr pIn = Marshal.AllocHGlobal(iSize);
-                    Marshal.StructureToPtr(d_item[0], pIn, false);
+                    Marshal.StructureToPtr(docItem, pIn, false);
 
                     StringBuilder opDocPath = new StringBuilder(1024);
                     StringBuilder destDir = new StringBuilder(1024);
